@@ -465,7 +465,7 @@ namespace ComponenteLumidigm.Fingerprint
             if (status != LumiStatus.LUMI_STATUS_OK)
             {
                 throw new ReaderException("Comparación de biometrías no realizada (LumiMatch)",
-                    "LumiCaptureEx status=" + status,
+                    "LumiMatch status=" + status,
                     ReaderException.Code.ERROR_LUMI_MATCH);
             }
 
