@@ -40,13 +40,13 @@ namespace Example
                 }
                 else
                 {
-                    Console.WriteLine("Imagen final " + width + "x" + height + " tras " + previews + " vistas previas");
+                    Console.WriteLine("Imagen final " + width + "x" + height);
                 }
             }
 
             public void Finish(bool isCancelled)
             {
-                Console.WriteLine("Fin de captura, cancelada: " + isCancelled);
+                Console.WriteLine("Fin de captura tras " + previews + " vistas previas, cancelada: " + isCancelled);
                 Finished.Set();
             }
         }
