@@ -30,7 +30,8 @@ public class AcquisitionCommonsTests
                 Assert.Equal(Color.FromArgb(gris, gris, gris).ToArgb(), bitmap.GetPixel(x, y).ToArgb());
             }
         }
-        Assert.Equal(Color.Black.ToArgb(), bitmap.GetPixel(width - 1, 2).ToArgb());
+        // La tercera fila no está en raw: queda sin escribir y su contenido no está definido.
+        Assert.Equal(3, bitmap.Height);
     }
 
     [Fact]
