@@ -118,20 +118,23 @@ public class ReaderManagerTests
     }
 
     [Fact]
-    public void CancelarTrasLaPrimeraVistaPrevia()
+    public void CancelarAntesYTrasLaPrimeraVistaPrevia()
     {
         PonerDedo(0, 0, null);
-        EventosGrabados eventos = new EventosGrabados();
-        ReaderManager manager = new ReaderManager(eventos);
+        foreach (bool esperarVistaPrevia in new[] { false, true })
+        {
+            EventosGrabados eventos = new EventosGrabados();
+            ReaderManager manager = new ReaderManager(eventos);
 
-        manager.StartCapture();
-        Assert.True(eventos.PrimeraImagen.WaitOne(10000));
-        manager.CancelCapture();
+            manager.StartCapture();
+            Assert.True(!esperarVistaPrevia || eventos.PrimeraImagen.WaitOne(10000));
+            manager.CancelCapture();
 
-        Assert.True(eventos.Fin.WaitOne(0));
-        Assert.Equal((int)ReaderException.Code.LUMI_STATUS_CANCELLED_BY_USER, eventos.Codigo);
-        Assert.Null(eventos.Resultado);
-        Assert.True(eventos.Cancelada);
+            Assert.True(eventos.Fin.WaitOne(0));
+            Assert.Equal((int)ReaderException.Code.LUMI_STATUS_CANCELLED_BY_USER, eventos.Codigo);
+            Assert.Null(eventos.Resultado);
+            Assert.True(eventos.Cancelada);
+        }
     }
 
     [Fact]
@@ -148,6 +151,11 @@ public class ReaderManagerTests
         EventosGrabados sinDedo = Capturar();
         Assert.Equal((int)ReaderException.Code.LUMI_STATUS_ERROR_TIMEOUT, sinDedo.Codigo);
         Assert.Null(sinDedo.Resultado);
+
+        File.WriteAllText(Environment.GetEnvironmentVariable(LumiSDKWrapper.FingerVariable), "P2 1 1 255 0");
+        EventosGrabados otroFormato = Capturar();
+        Assert.Equal((int)ReaderException.Code.UNEXPECTED_ERROR, otroFormato.Codigo);
+        Assert.False(otroFormato.Cancelada);
     }
 
     [Fact]

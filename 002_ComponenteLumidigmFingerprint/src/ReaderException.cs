@@ -23,7 +23,9 @@ namespace ComponenteLumidigm.Fingerprint
             LUMI_STATUS_ERROR_TIMEOUT,
             LUMI_STATUS_CANCELLED_BY_USER,
             ERROR_LUMI_CAPTURE_EX,
-            ERROR_LUMI_MATCH
+            ERROR_LUMI_MATCH,
+            UNEXPECTED_ERROR,
+            ERROR_LUMI_GET_DEVICE_CAPS
         }
 
         public ReaderException(string message, string internalMessage, Code code)

@@ -25,7 +25,7 @@ namespace ComponenteLumidigm.Fingerprint
         private static readonly int LUMIDIGM_CAPTURE_OK_CODE = 0;
 
         private bool _procModeLatent = false;
-        private bool _procModeSpoof = false;
+        private bool _procModeSpoof = true;
         private int _thresholdScore = 25000;
         private bool _presenceDetectionMode = true;
         private bool _showPreview = true;
@@ -53,6 +53,8 @@ namespace ComponenteLumidigm.Fingerprint
 
         public void StartCapture()
         {
+            // Reset before the thread starts, so a cancel issued right after this call is kept.
+            isCancelled = false;
             readerThread = new Thread(RunFingerprintCapture);
             readerThread.Name = readerThreadName;
             readerThread.Start();
@@ -60,9 +62,6 @@ namespace ComponenteLumidigm.Fingerprint
 
         private void RunFingerprintCapture()
         {
-            // Reset at the start of every run, so a cancel issued before the thread reaches this
-            // line is lost.
-            isCancelled = false;
             logger.Info("Inicialización de captura biométrica");
 
             try
@@ -83,9 +82,13 @@ namespace ComponenteLumidigm.Fingerprint
                 logger.Error("Excepción al intentar leer huella. Mensaje interno " + e.InternalMessage, e);
                 readerEvent.Failed(e.Message, e.StatusCode);
             }
+            catch (Exception e)
+            {
+                logger.Error("Excepción inesperada al intentar leer huella", e);
+                readerEvent.Failed(e.Message, (int)ReaderException.Code.UNEXPECTED_ERROR);
+            }
 
-            // Runs after both success and ReaderException; any other exception escapes the thread
-            // and skips close and Finish.
+            // Runs after success and after any exception.
             CloseDevice();
             // Finish comes last so the listener sees the device already closed; it receives the
             // cancel flag as it stands when the capture ends.
@@ -103,10 +106,9 @@ namespace ComponenteLumidigm.Fingerprint
             //comprobada por el hilo de captura en el método PresenceDetectionCallback
             isCancelled = true;
 
-            //Si el dispositivo estaba aún abierto en el momento de realizar la llamada, probablemente significa
-            //para el llamante que nunca se llamó al callback PresenceDetectionCallback,
-            //por tanto, este cierra el dispositivo para no dejarlo bloqueado
-            if (IsDeviceOpened())
+            //Si el dispositivo sigue abierto sin ningún hilo de captura en marcha, se cierra
+            //para no dejarlo bloqueado; mientras el hilo captura, es él quien lo cierra al terminar
+            if (IsDeviceOpened() && !readerThread.IsAlive)
             {
                 CloseDevice();
             }
@@ -251,11 +253,9 @@ namespace ComponenteLumidigm.Fingerprint
             status = LumiGetDeviceCaps(lumiHandle, ref lumiCaps);
             if (status != LumiStatus.LUMI_STATUS_OK)
             {
-                // This failure is reported with the presence-detection error code, not a code of
-                // its own.
                 throw new ReaderException("LumiGetDeviceCaps",
                     "LumiGetDeviceCaps status=" + status,
-                    ReaderException.Code.ERROR_SET_PRESENCE_DETECTION_MODE);
+                    ReaderException.Code.ERROR_LUMI_GET_DEVICE_CAPS);
             }
             logger.Info("bCaptureImage " + lumiCaps.bCaptureImage +
                      ", bExtract " + lumiCaps.bExtract +
@@ -293,11 +293,11 @@ namespace ComponenteLumidigm.Fingerprint
                     ReaderException.Code.ERROR_GET_PROCESSING_MODE);
             }
 
-            // Extraction and spoof checks are always switched on and latent always off here; the
-            // ProcModeLatent and ProcModeSpoof setters have no effect on this.
+            // Extraction is always switched on; latent and spoof follow ProcModeLatent and
+            // ProcModeSpoof, by default latent off and spoof on.
             lumiProccesingMode.bExtract = 1;
-            lumiProccesingMode.bLatent = 0;
-            lumiProccesingMode.bSpoof = 1;
+            lumiProccesingMode.bLatent = _procModeLatent ? 1u : 0u;
+            lumiProccesingMode.bSpoof = _procModeSpoof ? 1u : 0u;
 
             logger.Info("SetProcessingMode bLatent "
                 + lumiProccesingMode.bLatent);

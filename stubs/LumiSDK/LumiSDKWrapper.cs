@@ -1,8 +1,10 @@
 // Stand-in for the reader vendor's SDK wrapper (ComponenteLumidigm.sdk.LumiSDKWrapper) and the
 // fingerprint reader it drives; neither can be had here. It holds only what ReaderManager calls.
 // The finger on the reader is a binary 8-bit PGM (P5) whose path is in LUMI_STUB_FINGER: unset,
-// no reader is connected; a path to no file, a reader with no finger on it.
+// no reader is connected; a path to no file, a reader with no finger on it. A capture fails once
+// its handle has been closed.
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -25,6 +27,7 @@ namespace ComponenteLumidigm.sdk
         private const int TemplateCells = 16;
 
         private static uint lastHandle;
+        private static readonly HashSet<uint> openHandles = new HashSet<uint>();
         private static IntPtr presenceCallback = IntPtr.Zero;
         private static LUMI_PROCESSING_MODE processingMode;
 
@@ -33,7 +36,8 @@ namespace ComponenteLumidigm.sdk
             LUMI_STATUS_OK,
             LUMI_STATUS_ERROR_TIMEOUT,
             LUMI_STATUS_CANCELLED_BY_USER,
-            LUMI_STATUS_ERROR_INVALID_TEMPLATE
+            LUMI_STATUS_ERROR_INVALID_TEMPLATE,
+            LUMI_STATUS_ERROR_INVALID_HANDLE
         }
 
         public enum LUMI_PRES_DET_MODE
@@ -98,6 +102,10 @@ namespace ComponenteLumidigm.sdk
         public static LumiStatus LumiInit(uint hDevHandle, ref uint handle)
         {
             handle = ++lastHandle;
+            lock (openHandles)
+            {
+                openHandles.Add(handle);
+            }
             return LumiStatus.LUMI_STATUS_OK;
         }
 
@@ -157,6 +165,13 @@ namespace ComponenteLumidigm.sdk
             int framesWithFinger = 0;
             while (true)
             {
+                lock (openHandles)
+                {
+                    if (!openHandles.Contains(handle))
+                    {
+                        return LumiStatus.LUMI_STATUS_ERROR_INVALID_HANDLE;
+                    }
+                }
                 int width, height;
                 byte[] finger = ReadFinger(out width, out height);
                 if (callback != null && SendFrame(callback, finger, width, height) == CancelCode)
@@ -202,6 +217,10 @@ namespace ComponenteLumidigm.sdk
 
         public static LumiStatus LumiClose(uint handle)
         {
+            lock (openHandles)
+            {
+                openHandles.Remove(handle);
+            }
             return LumiStatus.LUMI_STATUS_OK;
         }
 

@@ -35,6 +35,7 @@ namespace acquisition_commons
                 Marshal.Copy(rawRGB, row * rowBytes, resultData.Scan0 + row * resultData.Stride, rowBytes);
             }
             result.UnlockBits(resultData);
+            bitmap.Dispose();
 
             return result;
         }

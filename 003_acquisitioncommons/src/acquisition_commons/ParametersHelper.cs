@@ -15,9 +15,9 @@ namespace acquisition_commons
                 throw new Exception("Unssuported parameter " + paramName);
             }
 
-            // The runtime type must equal T exactly: a boxed int read as long, or a subclass of T,
-            // yields the default.
-            if (providerParams != null && providerParams.ContainsKey(paramName) && providerParams[paramName].GetType() == typeof(T))
+            // The runtime type must equal T exactly: a null value, a boxed int read as long, or a
+            // subclass of T yields the default.
+            if (providerParams != null && providerParams.ContainsKey(paramName) && providerParams[paramName]?.GetType() == typeof(T))
             {
                 return (T)providerParams[paramName];
             }
