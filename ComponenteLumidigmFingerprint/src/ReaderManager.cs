@@ -217,7 +217,6 @@ namespace ComponenteLumidigm.Fingerprint
             }
 
             LUMI_DEVICE lumiDev = new LUMI_DEVICE();
-            lumiDev = new LUMI_DEVICE();
 
             status = LumiQueryDevice(0, ref lumiDev);
             if (status != LumiStatus.LUMI_STATUS_OK)
@@ -474,7 +473,7 @@ namespace ComponenteLumidigm.Fingerprint
             logger.Info("Comparación biométrica terminada correctamente");
             // The match holds only when the score is strictly above the threshold, so a score of
             // exactly 25000 is a mismatch.
-            return (long)decision > _thresholdScore;
+            return decision > _thresholdScore;
         }
 
         public bool PresenceDetectionMode { set { _presenceDetectionMode = value; } }

@@ -12,16 +12,13 @@ namespace acquisition_commons
         /// </summary>
         public static Bitmap RawToBitmap(byte[] raw, int width, int height)
         {
-            Bitmap bitmap = new Bitmap(width, height);
             byte[] rawRGB = new byte[raw.Length * 3];
 
-            int raw_n = 0;
-
-            for (raw_n = 0; raw_n < raw.Length; raw_n++)
+            for (int raw_n = 0; raw_n < raw.Length; raw_n++)
             {
-                rawRGB[raw_n * 3] = (byte)raw[raw_n];
-                rawRGB[raw_n * 3 + 1] = (byte)raw[raw_n];
-                rawRGB[raw_n * 3 + 2] = (byte)raw[raw_n];
+                rawRGB[raw_n * 3] = raw[raw_n];
+                rawRGB[raw_n * 3 + 1] = raw[raw_n];
+                rawRGB[raw_n * 3 + 2] = raw[raw_n];
             }
 
             Bitmap result = new Bitmap(width, height, PixelFormat.Format24bppRgb);
@@ -35,7 +32,6 @@ namespace acquisition_commons
                 Marshal.Copy(rawRGB, row * rowBytes, resultData.Scan0 + row * resultData.Stride, rowBytes);
             }
             result.UnlockBits(resultData);
-            bitmap.Dispose();
 
             return result;
         }
