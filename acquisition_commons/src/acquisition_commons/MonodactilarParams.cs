@@ -7,8 +7,7 @@ namespace acquisition_commons
         public static MonodactilarParams Default()
         {
             MonodactilarParams param = new MonodactilarParams();
-            // 0 matches CodigoDedo.DESCONOCIDO, for which Nombre gives an empty name.
-            param.IdDedo = 0;
+            param.IdDedo = CodigoDedo.DESCONOCIDO;
             return param;
         }
     }
