@@ -158,15 +158,15 @@ namespace ComponenteLumidigm.Fingerprint
         /// Repeats each 8-bit grey byte three times to make a 24-bit pixel; the target must be at
         /// least three times the source length or it throws IndexOutOfRangeException.
         /// </summary>
-        public static void ConvertRawImageTo24bpp(byte[] snapshotPointer, byte[] snapShot24bppPointer)
+        public static void ConvertRawImageTo24bpp(byte[] snapshot, byte[] snapshot24bpp)
         {
             int x = 0;
 
-            for (int z = 0; z < snapshotPointer.Length; z++)
+            for (int z = 0; z < snapshot.Length; z++)
             {
                 for (int i = 1; i <= 3; i++)
                 {
-                    snapShot24bppPointer[x] = snapshotPointer[z];
+                    snapshot24bpp[x] = snapshot[z];
                     x++;
                 }
             }
